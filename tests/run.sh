@@ -14,10 +14,11 @@ check "Reports made and last step reached" '[ -d "$server/Server/Reports" ] && {
 
 server="$tmp/existing"; mkdir -p "$server/Server/config"
 printf '%s\n' "other-key=1" "web-inf-lib-jar-files-allowed=a.jar" "pj-sftp-username=old" "pj-sftp-password=secret" > "$server/Server/config/resto.properties"
+edited=("other-key=1" "web-inf-lib-jar-files-allowed=a.jar, Polling.jar, jsch-0.1.54.jar" "pj-sftp-username=SFTP_USERNAME" "pj-sftp-password=SFTP_PASSWORD")
 install . "$server"
-check "existing resto.properties edited" 'props "other-key=1" "web-inf-lib-jar-files-allowed=a.jar, Polling.jar, jsch-0.1.54.jar" "pj-sftp-username=SFTP_USERNAME" "pj-sftp-password=SFTP_PASSWORD"'
+check "existing resto.properties edited" 'props "${edited[@]}"'
 install . "$server"
-check "second install adds nothing" 'props "other-key=1" "web-inf-lib-jar-files-allowed=a.jar, Polling.jar, jsch-0.1.54.jar" "pj-sftp-username=SFTP_USERNAME" "pj-sftp-password=SFTP_PASSWORD"'
+check "second install adds nothing" 'props "${edited[@]}"'
 
 (MONO_IOMAP=all mono installer.exe < /dev/null) > "$tmp/out" 2>&1
 check "no input" 'grep -q "No Path specified" "$tmp/out"'
