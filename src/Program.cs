@@ -100,7 +100,7 @@ namespace installer {
 				
 				Console.WriteLine("Successfully installed.");
 				Console.ReadLine();
-			} catch (IOException e) {
+			} catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) {
 				Console.WriteLine(e.Message);
 				Console.ReadLine();
 			}

@@ -26,6 +26,9 @@ install . "$tmp/missing"
 check "missing folder" 'grep -q "No such Directory" "$tmp/out"'
 mkdir "$tmp/bare" "$tmp/server"; install "$tmp/bare" "$tmp/server"
 check "plug-in files missing" 'grep -q "Could not find file" "$tmp/out"'
+chmod 755 "$tmp"; mkdir -p "$tmp/locked/Server/config"; touch "$tmp/locked/Server/config/resto.properties"
+(printf '%s\n' "$tmp/locked" | MONO_IOMAP=all setpriv --reuid=65534 --regid=65534 --clear-groups mono installer.exe) > "$tmp/out" 2>&1
+check "access denied to a non-admin user reported, no crash" 'grep -q "is denied" "$tmp/out" && ! grep -q Unhandled "$tmp/out"'
 
 echo "$pass passed, $fail failed"
 [ "$fail" -eq 0 ]
