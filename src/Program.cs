@@ -20,7 +20,7 @@ namespace installer {
 					path += "\\";
 				}
 
-				bool alowedLib = false;
+				bool allowedLib = false;
 				bool username = false;
 				bool password = false;
 
@@ -50,7 +50,7 @@ namespace installer {
 							newLine += ", jsch-0.1.54.jar";
 						}
 						newLine = newLine.Replace("=,", "=");
-						alowedLib = true;
+						allowedLib = true;
 					} else if (line.Contains("pj-sftp-username")) {
 						newLine = "pj-sftp-username=SFTP_USERNAME";
 						username = true;
@@ -60,7 +60,7 @@ namespace installer {
 					}
 					descrFile.Add(newLine);
 				}
-				if (!alowedLib) {
+				if (!allowedLib) {
 					descrFile.Add("web-inf-lib-jar-files-allowed=Polling.jar, jsch-0.1.54.jar");
 				}
 				if (!username) {
