@@ -30,10 +30,9 @@ namespace installer {
 				if (!File.Exists(String.Format("{0}Server\\config\\resto.properties", path))) {
 					File.Create(String.Format("{0}Server\\config\\resto.properties", path)).Close();
 				}
-				FileStream descrFileS = File.Open(String.Format("{0}Server\\config\\resto.properties", path),
-					FileMode.Open, FileAccess.Read, FileShare.None);
 				List<string> lines = new List<string>();
-				using (var reader = new StreamReader(descrFileS)) {
+				using (var reader = new StreamReader(File.Open(String.Format("{0}Server\\config\\resto.properties", path),
+					FileMode.Open, FileAccess.Read, FileShare.None))) {
 					string temStr;
 					while ((temStr = reader.ReadLine()) != null) {
 						lines.Add(temStr);
