@@ -3,8 +3,8 @@
 cd "$(dirname "$0")/../bin/Debug/net48" || exit 1
 pass=0; fail=0; tmp=$(mktemp -d); trap 'rm -rf "$tmp"' EXIT
 check() { if eval "$2"; then pass=$((pass + 1)); else fail=$((fail + 1)); echo "FAIL: $1"; fi; }
-# install FROM SERVER: starts the installer in folder FROM and types SERVER at its prompt
-install() { (cd "$1" && printf '%s\n' "$2" | MONO_IOMAP=all mono "$OLDPWD/installer.exe") > "$tmp/out" 2> "$tmp/err"; }
+# install FROM SERVER: starts the installer in folder FROM and types SERVER at its prompt, run through $RUN if set
+install() { (cd "$1" && printf '%s\n' "$2" | MONO_IOMAP=all $RUN mono "$OLDPWD/installer.exe") > "$tmp/out" 2> "$tmp/err"; }
 props() { printf '%s\n' "$@" > "$tmp/want"; cmp -s "$tmp/want" "$server/Server/config/resto.properties"; }
 
 server="$tmp/empty"; mkdir "$server"; install . "$server"
@@ -27,8 +27,8 @@ check "missing folder" 'grep -q "No such Directory" "$tmp/out"'
 mkdir "$tmp/bare" "$tmp/server"; install "$tmp/bare" "$tmp/server"
 check "plug-in files missing" 'grep -q "Could not find file" "$tmp/out"'
 chmod 755 "$tmp"; mkdir -p "$tmp/locked/Server/config"; touch "$tmp/locked/Server/config/resto.properties"
-(printf '%s\n' "$tmp/locked" | MONO_IOMAP=all setpriv --reuid=65534 --regid=65534 --clear-groups mono installer.exe) > "$tmp/out" 2>&1
-check "access denied to a non-admin user reported, no crash" 'grep -q "is denied" "$tmp/out" && ! grep -q Unhandled "$tmp/out"'
+RUN="setpriv --reuid=65534 --regid=65534 --clear-groups" install . "$tmp/locked"
+check "access denied to a non-admin user reported, no crash" 'grep -q "is denied" "$tmp/out" && ! grep -q Unhandled "$tmp/err"'
 
 echo "$pass passed, $fail failed"
 [ "$fail" -eq 0 ]
